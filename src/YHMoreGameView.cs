@@ -18,7 +18,10 @@ public class YHMoreGameView : MonoBehaviour
 
     void OnDestroy()
     {
-        LastMoreGameView = null;
+        if (LastMoreGameView == this)
+        {
+            LastMoreGameView = null;
+        }
     }
 
     public void SetInformation(string gifPath, string name, string title, string buttonText, string url)

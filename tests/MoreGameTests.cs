@@ -102,6 +102,10 @@ public class MoreGameTests : IDisposable
 
         Click(YHUtils.FindComponent<Button>(view.gameObject, "Play"));
         Assert.Contains("Analytics.CustomEvent ClickMoreGame Name=Star\nApplication.OpenURL https://play.example/g", mLog.ToString());
+        YHMoreGameView newer = new GameObject("Newer").AddComponent<YHMoreGameView>();
+        GameObject.Destroy(view.gameObject);
+        EngineLoop.Frame(0);
+        Assert.Same(newer, YHMoreGameView.LastMoreGameView);
         YHMoreGame.Instance.Hide();
         EngineLoop.Frame(0);
         Assert.True(YHMoreGame.Instance.CanShow() && YHMoreGameView.LastMoreGameView == null);
