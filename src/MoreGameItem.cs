@@ -16,7 +16,7 @@ public class MoreGameItem : MonoBehaviour
         {
             if (!mMoreGameItem)
             {
-                mMoreGameItem = (base.gameObject);
+                mMoreGameItem = gameObject;
             }
             return mMoreGameItem;
         }

@@ -268,7 +268,7 @@ public class YHMoreGame : MonoBehaviour
         }
         else
         {
-            JsonData jd = LitJson.JsonMapper.ToObject(www.text);
+            JsonData jd = JsonMapper.ToObject(www.text);
             foreach (string k in jd.Keys)
             {
                 if (k == mGameID)//不包含自己
@@ -305,7 +305,7 @@ public class YHMoreGame : MonoBehaviour
                     }
                     else
                     {
-                        mgi.GifHostPath = mHost + mgi.GameID + "/" + gamejd["gif"].ToString();
+                        mgi.GifHostPath = mHost + mgi.GameID + "/" + gif;
                     }
 
                     mgi.URL = gamejd["url"].ToString();

@@ -26,8 +26,7 @@ public class YHMoreGameView : MonoBehaviour
 
     public void SetInformation(string gifPath, string name, string title, string buttonText, string url)
     {
-        AnimatedGifPlayer agp = null;
-        agp = YHUtils.FindComponent<AnimatedGifPlayer>(this.gameObject, "GifPlay");
+        AnimatedGifPlayer agp = YHUtils.FindComponent<AnimatedGifPlayer>(this.gameObject, "GifPlay");
         //path
         agp.Path = GifPath.PersistentDataPath;
         agp.FileName = gifPath;
