@@ -180,7 +180,7 @@ public class YHMoreGame : MonoBehaviour
     }
 
     //获取多语言
-    string getLocationString(JsonData jd, string key)
+    string getLocalizedString(JsonData jd, string key)
     {
         // With key "title" and suffix "-english", this tries "title-english", then "title", then
         // returns empty.
@@ -291,9 +291,9 @@ public class YHMoreGame : MonoBehaviour
                     MoreGameInfo mgi = new MoreGameInfo();
                     mgi.GameID = k;
                     mgi.Completed = false;
-                    mgi.Name = getLocationString(gamejd, "name");
-                    mgi.Title = getLocationString(gamejd, "title");
-                    mgi.ButtonText = getLocationString(gamejd, "play");
+                    mgi.Name = getLocalizedString(gamejd, "name");
+                    mgi.Title = getLocalizedString(gamejd, "title");
+                    mgi.ButtonText = getLocalizedString(gamejd, "play");
                     mgi.GifHash = gamejd["gif-hash"].ToString();
                     mgi.GifLocalPath = MoreGamePath + mgi.GameID + ".gif";
 
